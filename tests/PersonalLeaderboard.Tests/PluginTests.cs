@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts.Saves___Serialization.Progression;
+using Assets.Scripts.Utility;
+using Newtonsoft.Json;
+using SaveLoadWeapons;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Loads the plugin once, as BepInEx does, over a saves folder that already holds Mage's best of 500.
+public class LoadedPlugin
+{
+    public static readonly string Saves = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
+
+    public LoadedPlugin()
+    {
+        Directory.CreateDirectory(Saves);
+        File.WriteAllText(Saves + "highscores.json", "{\"Mage\": 500}");
+        PersonalLeaderboard.savesDirectory = Saves;
+        new PersonalLeaderboard().Load();
+    }
+}
+
+// One class, so the tests that share the plugin's patches and statics run one after another.
+public class PluginTests : IClassFixture<LoadedPlugin>
+{
+    private class CountingMod : MelonLoader.MelonMod
+    {
+        public int updates, fixedUpdates;
+        public override void OnUpdate() => updates++;
+        public override void OnFixedUpdate() => fixedUpdates++;
+    }
+
+    private static void Run(ECharacter character, int kills)
+    {
+        MapProgress progress = new MapProgress();
+        progress.SetKills(kills);
+        progress.OnRunFinished(character, true, 1);
+    }
+
+    private static string SavedJson => File.ReadAllText(LoadedPlugin.Saves + "highscores.json");
+
+    private static int Saved(string character) => JsonConvert.DeserializeObject<Dictionary<string, int>>(SavedJson)[character];
+
+    [Fact]
+    public void GameFramesReachTheModsUpdates()
+    {
+        CountingMod mod = new CountingMod();
+        MyTime time = new MyTime();
+        time.Update();
+        time.FixedUpdate();
+        time.FixedUpdate();
+        Assert.Equal(1, mod.updates);
+        Assert.Equal(2, mod.fixedUpdates);
+    }
+}
