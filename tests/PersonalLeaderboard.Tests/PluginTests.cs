@@ -57,4 +57,24 @@ public class PluginTests : IClassFixture<LoadedPlugin>
         Assert.Equal(1, mod.updates);
         Assert.Equal(2, mod.fixedUpdates);
     }
+
+    [Fact]
+    public void FinishedRunsKeepEachCharactersBest()
+    {
+        Run(ECharacter.Warrior, 300);
+        Assert.Equal(300, Saved("Warrior"));
+        string before = SavedJson;
+        Run(ECharacter.Warrior, 250);
+        Assert.Equal(before, SavedJson);
+        Run(ECharacter.Warrior, 400);
+        Assert.Equal(400, Saved("Warrior"));
+        Assert.Equal(500, Saved("Mage"));
+    }
+
+    [Fact]
+    public void BestsSavedBeforeLoadAreReadBack()
+    {
+        Run(ECharacter.Mage, 499);
+        Assert.Equal(500, Saved("Mage"));
+    }
 }
