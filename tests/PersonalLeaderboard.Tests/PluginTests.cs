@@ -77,4 +77,28 @@ public class PluginTests : IClassFixture<LoadedPlugin>
         Run(ECharacter.Mage, 499);
         Assert.Equal(500, Saved("Mage"));
     }
+
+    [Fact]
+    public void PersonalTabListsBestsHighestFirst()
+    {
+        Run(ECharacter.Warrior, 100);
+        Run(ECharacter.Rogue, 0);
+        LeaderboardUiNew screen = LeaderboardUiNew.Show();
+        GameObject personal = UnityEngine.Object.FindObjectsOfType<GameObject>(true).Single(g => g.name == "B_Effects");
+        Assert.True(personal.activeSelf);
+        Assert.Equal("Personal", personal.GetComponent<MyButtonTabs>().text.GetComponent<TextMeshProUGUI>().m_text);
+
+        screen.leaderboardEntries[9].playerName.SetText("stale");
+        personal.GetComponent<Button>().onClick.Invoke();
+
+        LeaderboardEntryUi[] rows = screen.leaderboardEntries;
+        Assert.Equal(new[] { "Mage", "Warrior", "" }, rows.Take(3).Select(r => r.playerName.m_text));
+        Assert.Equal("500", rows[0].score.m_text);
+        Assert.Equal(Saved("Warrior").ToString(), rows[1].score.m_text);
+        Assert.Equal("WarriorIcon", rows[1].characterIcon.texture.name);
+        Assert.Equal("WarriorIcon", rows[1].playerIcon.texture.name);
+        Assert.All(rows.Skip(2), r => Assert.Equal("", r.playerName.m_text + r.score.m_text + r.characterIcon.texture?.name));
+        Assert.Equal(2, screen.leaderboardTypeButtons.selected);
+        Assert.Same(personal.GetComponent<MyButtonTabs>(), screen.leaderboardTypeButtons.buttons[2]);
+    }
 }
