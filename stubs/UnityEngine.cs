@@ -49,8 +49,6 @@ namespace UnityEngine
         public GameObject gameObject;
 
         public Transform transform => gameObject.transform;
-
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
     public class MonoBehaviour : Component
