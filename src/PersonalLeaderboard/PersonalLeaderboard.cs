@@ -37,8 +37,8 @@ namespace SaveLoadWeapons
         private string LeaderboardTypeName = "LeaderboardUiNew";
         private string LeaderboardMethodName = "Refresh";
 
-        private static bool charSet = false;
         private static bool killsSet = false;
+        private static bool charSet = false;
 
         private static MethodInfo jsonSerializeMethod = null;
 
@@ -53,12 +53,12 @@ namespace SaveLoadWeapons
         private static bool KillsPrefix(int kills)
         {
             lastNumKills = kills;
-            charSet = true;
-            if (charSet && killsSet)
+            killsSet = true;
+            if (killsSet && charSet)
             {
                 SaveHighScores();
-                charSet = false;
                 killsSet = false;
+                charSet = false;
             }
             return true;
         }
@@ -66,12 +66,12 @@ namespace SaveLoadWeapons
         private static bool CharPrefix(ECharacter character, bool victory, int tier)
         {
             lastPlayedCharacter = character;
-            killsSet = true;
-            if (charSet && killsSet)
+            charSet = true;
+            if (killsSet && charSet)
             {
                 SaveHighScores();
-                charSet = false;
                 killsSet = false;
+                charSet = false;
             }
             return true;
         }
