@@ -103,8 +103,6 @@ namespace SaveLoadWeapons
 
             string json = "";
 
-            Type t = Type.GetType("Il2CppSystem.Object");
-
             Type type = Type.GetType("Newtonsoft.Json.JsonConvert, Newtonsoft.Json");
 
             if (jsonSerializeMethod == null)
@@ -207,8 +205,6 @@ namespace SaveLoadWeapons
             int j = 0;
             foreach (KeyValuePair<ECharacter, int> pair in topCharsKills)
             {
-                LeaderboardEntryUi entry = new LeaderboardEntryUi();
-                
                 // Had to finagle the logic to set TMP text properly. It wouldn't accept .set, but changing m_text throws incorrect null pointer exception.
                 leaderboardDisplay.leaderboardEntries[j].playerName.SetText(pair.Key.ToString());
                 leaderboardDisplay.leaderboardEntries[j].playerName.m_text = pair.Key.ToString();
